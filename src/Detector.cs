@@ -466,8 +466,15 @@ namespace XEvaluation
             return null;
         }
 
+        /// <summary>
+        /// Closes the per-frame accuracy log of the current exercise.
+        /// </summary>
         public void CloseLog()
         {
+            if (_logger != null)
+            {
+                _logger.Close();
+            }
         }
 
         /// <summary>
