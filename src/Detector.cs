@@ -1048,9 +1048,8 @@ namespace XEvaluation
                                             // 0.5 above the first one's, the frame counts towards
                                             // side 2 and the second result becomes the value used.
                                             // Otherwise a positive first confidence counts towards
-                                            // side 1. TryGetValue can leave dresult2 null, and the
-                                            // exception that follows is caught below.
-                                            if (dresult2.Confidence - dresult.Confidence > 0.5)
+                                            // side 1, also when the second gesture has no result.
+                                            if (dresult2 != null && dresult2.Confidence - dresult.Confidence > 0.5)
                                             {
                                                 dresult = dresult2;
                                                 side2_cnt++;
@@ -1095,7 +1094,7 @@ namespace XEvaluation
                                             continuousGestureResults.TryGetValue(gesture, out cresult2);
                                             // Same side counting as for discrete gestures, using
                                             // Progress instead of Confidence.
-                                            if (cresult2.Progress - cresult.Progress > 0.5)
+                                            if (cresult2 != null && cresult2.Progress - cresult.Progress > 0.5)
                                             {
                                                 cresult = cresult2;
                                                 side2_cnt++;
