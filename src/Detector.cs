@@ -14,8 +14,8 @@ namespace XEvaluation
     /// </summary>
     public class Detector
     {
-        // Helping variable to keep track of number of repetitions.
-        private bool flag2Help = false;
+        // Whether the trainer repetition that is starting has already been counted.
+        private bool trainerRepetitionCounted = false;
 
         /// <summary>
         /// //A variable which holds the number of passed repetiions.
@@ -315,15 +315,15 @@ namespace XEvaluation
                     //Count the repetitions of the trainer and keep the trainer's repetition time.
                     if (frameIndex <= 5)
                     {
-                        if (!flag2Help)
+                        if (!trainerRepetitionCounted)
                         {
                             PassedRepetitions++;
-                            flag2Help = true;
+                            trainerRepetitionCounted = true;
                         }
                     }
                     else
                     {
-                        flag2Help = false;
+                        trainerRepetitionCounted = false;
                         if (trainerRepTime == null)
                         {
                             // The first index past the start window sets a provisional trainer
