@@ -263,9 +263,7 @@ namespace XEvaluation
                     cummulativeAccuracy += (float)accuracy;
                 }
 
-                float cummulativeAccuracyNormalized = (cummulativeAccuracy / accuracyValues.Count);
-
-                return cummulativeAccuracyNormalized;
+                return cummulativeAccuracy / accuracyValues.Count;
             }
 
             return 0;
@@ -780,12 +778,9 @@ namespace XEvaluation
                     //A check whether the acquired frame is valid.
                     if (frame != null)
                     {
-                        //A helping variable for the frametime calculation.
-                        float numerator = 1f;
-
                         //Calculate the FPS.
 
-                        float f = ((float)numerator / (float)(now - then).TotalSeconds);
+                        float f = 1f / (float)(now - then).TotalSeconds;
                         this._FPS = (float.IsInfinity(f) ? -1f : f);
                         if (ToDebug)
                             UnityEngine.Debug.Log("No of Gestures is: " + this._gestureDatabase.AvailableGestures.Count);
@@ -810,7 +805,7 @@ namespace XEvaluation
                         {
                             if (_latestGestures.Contains(gesture))
                             {
-                                if (gesture.GestureType == (GestureType)GestureType.Continuous)
+                                if (gesture.GestureType == GestureType.Continuous)
                                 {
                                     if (ToDebug)
                                         UnityEngine.Debug.Log("continuous");
@@ -864,7 +859,7 @@ namespace XEvaluation
                                     if (ToDebug)
                                         UnityEngine.Debug.Log(accuracy);
                                 }
-                                else if (gesture.GestureType == (GestureType)GestureType.Discrete)
+                                else if (gesture.GestureType == GestureType.Discrete)
                                 {
                                     if (ToDebug)
                                         UnityEngine.Debug.Log("discrete");
@@ -1035,7 +1030,7 @@ namespace XEvaluation
                             {
                                 if (_latestGestures.Contains(gesture))
                                 {
-                                    if (gesture.GestureType == (GestureType)GestureType.Discrete)
+                                    if (gesture.GestureType == GestureType.Discrete)
                                     {
                                         if (ToDebug)
                                             UnityEngine.Debug.Log("frame.VisualGestureBuilderFrameSource == null" + (frame.VisualGestureBuilderFrameSource == null));
@@ -1083,7 +1078,7 @@ namespace XEvaluation
                                         }
 
                                     }
-                                    else if (gesture.GestureType == (GestureType)GestureType.Continuous)
+                                    else if (gesture.GestureType == GestureType.Continuous)
                                     {
                                         if (ToDebug)
                                             UnityEngine.Debug.Log("frame.VisualGestureBuilderFrameSource == null" + (frame.VisualGestureBuilderFrameSource == null));
